@@ -1,0 +1,76 @@
+using net.xBei.Helper;
+using net.xBei.Models.json;
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace net.xBei.Models.Request
+{
+    public class TaskRequest
+    {
+        public string TaskKey { get; set; } = null;
+        public string Sign { get; set; } = null;
+        public string Noise { get; set; } = null;
+        public long Time { get; set; } = 0;
+
+        public async Task<(int, ResponseData<T>)> IsValidAndParse<T>(Microsoft.AspNetCore.Http.HttpRequest httpRequest, string secret) 
+        {
+            var (httpCode, result) = await IsValidAsync(httpRequest, secret);
+            if (!result.Success)
+            {
+                return (httpCode, ResponseData<T>.Error(result));
+            }
+
+            var body = result.Data;
+            if (JsonHelper.TryDeserialize<T>(body, out T taskData))
+            {
+                return (200, ResponseData<T>.Ok(taskData));
+            }
+
+            return (400, ResponseData<T>.Error("参数错误"));
+        }
+        public async Task<(int, ResponseData<string>)> IsValidAsync(Microsoft.AspNetCore.Http.HttpRequest httpRequest, string secret)
+        {
+            if (string.IsNullOrWhiteSpace(this.Sign) || string.IsNullOrWhiteSpace(this.Noise) || this.Time == 0 || string.IsNullOrWhiteSpace(this.TaskKey))
+            {
+                return (400, ResponseData<string>.Error("参数错误"));
+            }
+            var body = string.Empty;
+            try
+            {
+                using (var ms = new System.IO.MemoryStream())
+                {
+                    await httpRequest.Body.CopyToAsync(ms);
+                    body = Encoding.UTF8.GetString(ms.ToArray());
+                }
+            }
+            catch (Exception ex)
+            {
+                return (500, ResponseData<string>.Error(ex.Message));
+            }
+            if (string.IsNullOrWhiteSpace(body))
+            {
+                return (400, ResponseData<string>.Error("参数错误"));
+            }
+
+            if (!CheckSign(this, body, secret))
+            {
+                return (401, ResponseData<string>.Error("认证失败"));
+            }
+            return (200, ResponseData.Ok(body));
+        }
+
+        internal static bool CheckSign(TaskRequest capTaskData, string body, string secret)
+        {
+            var source = $"{capTaskData.TaskKey}:{capTaskData.Time}:{secret}:{body}:{secret}:{capTaskData.Noise}";
+            var sign = Md5Helper.MD5Encrypt(source, 1);
+            if (capTaskData.Sign == null || sign == null)
+            {
+                return capTaskData.Sign == sign;
+            }
+            return CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(capTaskData.Sign), Encoding.UTF8.GetBytes(sign));
+        }
+    }
+}
