@@ -12,7 +12,6 @@ using net.xBei.WebApi.Repository;
 using net.xBei.Configurations;
 using xBei.Redis.Extension;
 using Microsoft.AspNetCore.Http;
-using net.xBei.Extensions;
 
 namespace net.xBei.WebApi.FrameworkExtensions
 {

@@ -27,7 +27,7 @@ namespace net.xBei.Models.FilterCondition
         /// <returns></returns>
         public static IEnumerable<object> GetConditions()
         {
-            return conditions.Select(c => new w<string, string>(c.Name, c.Description));
+            return conditions.Select(c => new Tuple<string, string>(c.Name, c.Description));
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     /// <summary>
     /// 数学工具

@@ -1,7 +1,7 @@
-using net.syreRa.Security;
+using net.xBei.Security;
 using System.Text;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     /// <summary>
     /// MD5工具

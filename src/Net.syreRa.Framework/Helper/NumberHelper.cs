@@ -1,6 +1,6 @@
 using System;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     /// <summary>
     /// <para>数字工具</para>

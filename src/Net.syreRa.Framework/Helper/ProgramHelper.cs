@@ -1,4 +1,4 @@
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class ProgramHelper
     {

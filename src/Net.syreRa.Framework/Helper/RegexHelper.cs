@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class RegexHelper
     {

@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     /// <summary>
     /// 用于运单的工具

@@ -2,7 +2,7 @@ using System.ComponentModel.Design;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     /// <summary>
     /// 单位换算

@@ -9,7 +9,7 @@ namespace net.xBei.WebApi.Helper
         public static TSettings GetSettings<TSettings>(this IConfiguration configuration, string key)
             => configuration.GetSection(key).Get<TSettings>()!;
 
-        public static TSettings GetSettings<TSettings>(this WebApplication app, string key)
+        public static TSettings GetSettings<TSettings>(this Microsoft.AspNetCore.Builder.WebApplication app, string key)
             => GetSettings<TSettings>(app.Configuration, key);
 
         public static T GetValueByPath<T>(this IConfiguration configuration, string path)

@@ -1,4 +1,5 @@
 using System;
+using Asp.Versioning;
 using System.Buffers;
 using System.IO;
 using System.Text;
@@ -40,6 +41,25 @@ namespace net.xBei.WebApi.FrameworkExtensions
             });
             services.AddSingleton<ObsoleteActionFilter>();
 
+            return services;
+        }
+
+        /// <summary>
+        /// API版本，未指定时为1.0
+        /// </summary>
+        public static IServiceCollection SetupApiVersioning(this IServiceCollection services)
+        {
+            services.AddApiVersioning(options =>
+            {
+                options.DefaultApiVersion = new ApiVersion(1, 0);
+                options.AssumeDefaultVersionWhenUnspecified = true;
+            })
+            .AddMvc()
+            .AddApiExplorer(options =>
+            {
+                options.GroupNameFormat = "'v'VVV";
+                options.SubstituteApiVersionInUrl = true;
+            });
             return services;
         }
     }

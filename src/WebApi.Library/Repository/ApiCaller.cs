@@ -21,9 +21,9 @@ namespace net.xBei.WebApi.Repository
         private readonly Func<string?> getToken;
         private readonly ILogger? logger;
 
-        internal ApiCaller(HttpClient httpClient, ApiCallerSettings.MicroService settings, Func<string?>? getToken = null, ILogger? logger = null)
+        internal ApiCaller(HttpClient client, ApiCallerSettings.MicroService settings, Func<string?>? getToken = null, ILogger? logger = null)
         {
-            this.client = httpClient;
+            this.client = client;
             this.settings = settings;
             this.logger = logger;
             this.getToken = getToken;

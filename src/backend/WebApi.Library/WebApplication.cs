@@ -5,16 +5,16 @@ using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.ResponseCompression;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.EntityFrameworkCore;
-using syreRa.Redis.Extension;
-using net.syreRa.Configurations;
-using net.syreRa.Helper;
-using net.syreRa.Models;
-using net.syreRa.WebApi.Configurations;
-using net.syreRa.WebApi.FrameworkExtensions;
-using net.syreRa.WebApi.Helper;
-using net.syreRa.WebApi.Repository;
+using xBei.Redis.Extension;
+using net.xBei.Configurations;
+using net.xBei.Helper;
+using net.xBei.Models;
+using net.xBei.WebApi.Configurations;
+using net.xBei.WebApi.FrameworkExtensions;
+using net.xBei.WebApi.Helper;
+using net.xBei.WebApi.Repository;
 
-namespace net.syreRa.WebApi;
+namespace net.xBei.WebApi;
 
 public static class WebApplication
 {

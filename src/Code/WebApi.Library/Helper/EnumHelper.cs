@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class EnumHelper
     {

@@ -6,10 +6,10 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using net.syreRa.Models;
+using net.xBei.Models;
 using Ude;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class IOHelper
     {

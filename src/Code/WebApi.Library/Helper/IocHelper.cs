@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class IocHelper
     {

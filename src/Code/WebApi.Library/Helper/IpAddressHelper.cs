@@ -5,7 +5,7 @@ using IPTools.Core;
 
 using Microsoft.Extensions.DependencyInjection;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class IpAddressHelper
     {

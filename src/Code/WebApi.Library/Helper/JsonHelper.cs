@@ -4,7 +4,7 @@ using System.Text.Encodings.Web;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     /// <summary>
     /// json操作帮助类

@@ -2,7 +2,7 @@ using System;
 
 using Microsoft.Extensions.Logging;
 
-namespace net.syreRa.Helper
+namespace net.xBei.Helper
 {
     public static class LoggerHelper
     {

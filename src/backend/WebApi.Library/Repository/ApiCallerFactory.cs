@@ -1,8 +1,8 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
-using net.syreRa.Configurations;
-using net.syreRa.Helper;
-using net.syreRa.WebApi.Configurations;
+using net.xBei.Configurations;
+using net.xBei.Helper;
+using net.xBei.WebApi.Configurations;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.Logging;
@@ -12,7 +12,7 @@ using Microsoft.IdentityModel.Tokens;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
 using HttpClient = System.Net.Http.HttpClient;
 
-namespace net.syreRa.WebApi.Repository;
+namespace net.xBei.WebApi.Repository;
 
 public class ApiCallerFactory : IAutoRegisterSingleton
 {
