@@ -47,6 +47,7 @@ namespace net.xBei.WebApi.FrameworkExtensions
             // 设置权限验证
             services.AddSingleton<IAuthorizationHandler, BackendUserHandler>();
             services.AddSingleton<IAuthorizationHandler, SystemUserHandler>();
+            services.AddSingleton<IAuthorizationHandler, AuthorizationHandler>();
             if (setupUserPermissionCheck == null)
                 services.AddSingleton<IUserPermissionCheck, AuthorizationHandler.UserPermissionCheck>();
             else

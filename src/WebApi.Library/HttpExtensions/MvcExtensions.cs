@@ -21,6 +21,7 @@ namespace net.xBei.WebApi.FrameworkExtensions
             services.AddControllers(option =>
             {
                 option.Filters.Add<ValidationFilter>();
+                option.Filters.Add<ExceptionFilterAttribute>();
             })
             .AddJsonOptions(options =>
             {

@@ -88,6 +88,7 @@ public static class WebApplication
             Console.ResetColor();
         });
 
+        if (startOptions.EnableResponseCompression) app.UseResponseCompression();
         //Session must initialize before using it!!!
         app.UseSession();
         app.UseRouting().UseAuthentication().UseAuthorization().UseCustomSwaggerUI().UseCustomElmah()
@@ -254,8 +255,8 @@ public static class WebApplication
     /// <param name="app"></param>
     /// <returns></returns>
     public static IApplicationBuilder SetupRobots(this IApplicationBuilder app) {
-        app.UseEndpoints(configure => {
-            configure.MapGet("/robots.txt", async context => {
+        app.Map("/robots.txt", robots => {
+            robots.Run(async context => {
                 context.Response.ContentType = "text/plain";
                 await context.Response.WriteAsync("User-agent: *\nDisallow: /");
             });

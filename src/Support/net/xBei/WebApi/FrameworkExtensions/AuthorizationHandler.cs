@@ -114,7 +114,7 @@ namespace net.xBei.WebApi.FrameworkExtensions
             lock (checkPermissonObj)
             {
                 if (GetCount("""
-                    SELECT COUNT(0) `COUNT` FROM SYS_MODULE WHERE CONTROLLER = @Controller AND ACTION = @Action 
+                    SELECT COUNT(0) `COUNT` FROM sys_module WHERE CONTROLLER = @Controller AND ACTION = @Action 
                     """, ps) < 1)
                 {
                     USER_PREMISSION_LIST[pKey] = new UserPermissionItem()

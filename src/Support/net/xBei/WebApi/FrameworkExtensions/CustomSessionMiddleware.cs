@@ -34,7 +34,8 @@ class CustomSessionMiddleware
         {
             if (!context.IsSystemUser())
             {
-
+                context.Session.SetString("UserId", uName);
+                context.Session.SetString("Sid", context.User.FindFirstValue(ClaimTypes.Sid) ?? string.Empty);
             }
         }
         return _next.Invoke(context);
