@@ -45,7 +45,7 @@ namespace net.xBei.Models.FilterCondition
             {
                 return false;
             }
-            else if(this.Result == null)
+            else if(level > 0 && this.Result == null)
             {
                 return false;
             }

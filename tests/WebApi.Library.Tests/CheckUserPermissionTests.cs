@@ -1,0 +1,36 @@
+using MySqlConnector;
+using net.xBei.WebApi.FrameworkExtensions;
+
+namespace WebApi.Library.Tests;
+
+[Collection("database")]
+public class CheckUserPermissionTests
+{
+    [Fact]
+    public void PermissionRowsDecideAndTheAnswerIsCached()
+    {
+        Database.Execute("""
+            REPLACE INTO sys_module VALUES (9101, 'Report', 'Export');
+            REPLACE INTO sys_permission VALUES (9101, 'E');
+            DELETE FROM role_permission WHERE ROLE_ID = 9101;
+            INSERT INTO role_permission VALUES (9101, 9101, 9101);
+            DELETE FROM user_role WHERE ROLE_ID = 9101;
+            INSERT INTO user_role VALUES (2001, 9101);
+            """);
+        var calls = 0;
+        int GetCount(string sql, MySqlParameter[] ps)
+        {
+            calls++;
+            return Database.Execute(sql, ps.Select(p => p.Clone()).ToArray());
+        }
+
+        Assert.True(AuthorizationHandler.CheckUserPermission(GetCount, 2002, "Report", "Unlisted"));
+        Assert.True(AuthorizationHandler.CheckUserPermission(GetCount, 2001, "Report", "Export", "E"));
+        Assert.False(AuthorizationHandler.CheckUserPermission(GetCount, 2001, "Report", "Export"));
+        Assert.False(AuthorizationHandler.CheckUserPermission(GetCount, 2002, "Report", "Export", "E"));
+        Assert.False(AuthorizationHandler.CheckUserPermission(GetCount, 2001, "", "Export", "E"));
+        var before = calls;
+        Assert.True(AuthorizationHandler.CheckUserPermission(GetCount, 2001, "Report", "Export", "E"));
+        Assert.Equal(before, calls);
+    }
+}
