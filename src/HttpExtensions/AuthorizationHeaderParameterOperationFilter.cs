@@ -14,9 +14,10 @@ namespace net.xBei.WebApi.Filters
         public void Apply(OpenApiOperation operation, OperationFilterContext context)
         {
             var filters = context.ApiDescription.ActionDescriptor.FilterDescriptors;
-            var hasAuthorize = filters.Select(filterInfo => filterInfo.Filter).Any(filter => filter is AuthorizeFilter);
+            var metadata = context.ApiDescription.ActionDescriptor.EndpointMetadata;
+            var hasAuthorize = filters.Select(filterInfo => filterInfo.Filter).Any(filter => filter is AuthorizeFilter) || metadata.Any(m => m is IAuthorizeData);
 
-            var hasAnonymous = filters.Select(filterInfo => filterInfo.Filter).Any(filter => filter is IAllowAnonymousFilter);
+            var hasAnonymous = filters.Select(filterInfo => filterInfo.Filter).Any(filter => filter is IAllowAnonymousFilter) || metadata.Any(m => m is IAllowAnonymous);
 
             // 只对[Authorize]进行增加请求参数列表 忽略[AllowAnonymous]
             if (hasAuthorize && !hasAnonymous)

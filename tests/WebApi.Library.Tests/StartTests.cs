@@ -15,8 +15,10 @@ public class StartTests(ExampleHost host)
 
         var request = new HttpRequestMessage(HttpMethod.Get, "/api/v1/User/Hello?name=xBei");
         request.Headers.AcceptEncoding.ParseAdd("gzip");
+        request.Headers.Add("Origin", "http://localhost:1");
         var response = await host.Client.SendAsync(request);
         Assert.Equal("gzip", Assert.Single(response.Content.Headers.ContentEncoding));
+        Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
         using var reader = new StreamReader(new GZipStream(await response.Content.ReadAsStreamAsync(), CompressionMode.Decompress));
         Assert.Equal("""{"success":true,"data":"你好，xBei"}""", await reader.ReadToEndAsync());
     }
@@ -35,5 +37,8 @@ public class StartTests(ExampleHost host)
         Assert.Contains("/api/v1/User/Hello", json);
         Assert.Contains("/api/v1/User/CheckUserPermission", json);
         Assert.Contains("问候（匿名）", json);
+        var operations = System.Text.Json.Nodes.JsonNode.Parse(json)!["paths"]!;
+        Assert.NotNull(operations["/api/v1/User/Me"]!["get"]!["responses"]!["401"]);
+        Assert.Null(operations["/api/v1/User/Hello"]!["get"]!["responses"]!["401"]);
     }
 }

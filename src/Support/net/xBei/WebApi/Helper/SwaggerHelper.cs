@@ -68,6 +68,7 @@ public static class SwaggerHelper
                         Array.Empty<string>()
                     }
                 });
+    c.OperationFilter<Filters.AuthorizationHeaderParameterOperationFilter>();
     // 为 Swagger JSON and UI设置xml文档注释路径
     c.IncludeXmlComments(xmlDocument);
 });
