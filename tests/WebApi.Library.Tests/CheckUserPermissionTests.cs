@@ -9,14 +9,7 @@ public class CheckUserPermissionTests
     [Fact]
     public void PermissionRowsDecideAndTheAnswerIsCached()
     {
-        Database.Execute("""
-            REPLACE INTO sys_module VALUES (9101, 'Report', 'Export');
-            REPLACE INTO sys_permission VALUES (9101, 'E');
-            DELETE FROM role_permission WHERE ROLE_ID = 9101;
-            INSERT INTO role_permission VALUES (9101, 9101, 9101);
-            DELETE FROM user_role WHERE ROLE_ID = 9101;
-            INSERT INTO user_role VALUES (2001, 9101);
-            """);
+        Database.Grant(9101, "Report", "Export", "E", 2001);
         var calls = 0;
         int GetCount(string sql, MySqlParameter[] ps)
         {

@@ -56,6 +56,18 @@ public sealed class Database : IDisposable
         return Convert.ToInt32(command.ExecuteScalar());
     }
 
+    /// <summary>
+    /// Lists controller/action in sys_module and gives the user, through role <paramref name="id"/>, the permission key on it.
+    /// </summary>
+    public static void Grant(int id, string controller, string action, string key, int userId) => Execute("""
+        REPLACE INTO sys_module VALUES (@id, @controller, @action);
+        REPLACE INTO sys_permission VALUES (@id, @key);
+        DELETE FROM role_permission WHERE ROLE_ID = @id;
+        INSERT INTO role_permission VALUES (@id, @id, @id);
+        DELETE FROM user_role WHERE ROLE_ID = @id;
+        INSERT INTO user_role VALUES (@user, @id);
+        """, new("id", id), new("controller", controller), new("action", action), new("key", key), new("user", userId));
+
     public void Dispose() => provider.Dispose();
 }
 

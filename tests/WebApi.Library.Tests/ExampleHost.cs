@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Security.Claims;
 using System.Text;
 using System.Text.Json.Nodes;
-using MySqlConnector;
 using net.xBei.WebApi.Repository;
 
 namespace WebApi.Library.Tests;
@@ -24,7 +23,7 @@ public sealed class ExampleHost : IDisposable
 
     public ExampleHost()
     {
-        Seed();
+        Database.Grant(9001, "User", "Me", "A", 1001);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
@@ -70,20 +69,6 @@ public sealed class ExampleHost : IDisposable
         var request = new HttpRequestMessage(HttpMethod.Get, path);
         if (token != null) request.Headers.Authorization = new("Bearer", token);
         return Client.SendAsync(request);
-    }
-
-    static void Seed()
-    {
-        using var connection = new MySqlConnection(Services.MariaDb);
-        connection.Open();
-        new MySqlCommand("""
-            REPLACE INTO sys_module VALUES (9001, 'User', 'Me');
-            REPLACE INTO sys_permission VALUES (9001, 'A');
-            DELETE FROM role_permission WHERE ROLE_ID = 9001;
-            INSERT INTO role_permission VALUES (9001, 9001, 9001);
-            DELETE FROM user_role WHERE ROLE_ID = 9001;
-            INSERT INTO user_role VALUES (1001, 9001);
-            """, connection).ExecuteNonQuery();
     }
 
     static string FindRoot()
