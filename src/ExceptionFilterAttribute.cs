@@ -11,12 +11,13 @@ internal class ExceptionFilterAttribute : Microsoft.AspNetCore.Mvc.Filters.Excep
 {
     public override void OnException(ExceptionContext context)
     {
+        var detail = WebApplication.Environment?.IsDevelopment() == true; //仅开发环境返回错误详情
         context.Result = new OkObjectResult(new
         {
             Success = false,
             Code = (int)HttpStatusCode.InternalServerError,
-            Message = context.Exception.Message,
-            context.Exception.StackTrace
+            Message = detail ? context.Exception.Message : "服务错误",
+            StackTrace = detail ? context.Exception.StackTrace : null
         })
         {
             StatusCode = (int)HttpStatusCode.InternalServerError

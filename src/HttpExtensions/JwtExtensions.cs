@@ -162,6 +162,8 @@ namespace net.xBei.WebApi.FrameworkExtensions
                 // Set the cookie to expire
                 Expires = expires,
                 Domain = context.Request.Host.Host,
+                HttpOnly = true,
+                Secure = context.Request.IsHttps,
                 // 仅同站访问 Cookie
                 SameSite = SameSiteMode.Lax
             };

@@ -47,7 +47,7 @@ public abstract class BaseController : ControllerBase
         get
         {
             var result = HttpContext.GetCurrentUserId();
-            return result > 0 ? result : 296;
+            return result > 0 ? result : -1;
         }
     }
 
@@ -58,7 +58,7 @@ public abstract class BaseController : ControllerBase
 
     protected async Task<bool> IsSystemUserAsync()
     {
-        return await Task.FromResult(true);
+        return await Task.FromResult(IsSystemUser);
     }
 
     /// <summary>

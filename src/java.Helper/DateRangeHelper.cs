@@ -36,7 +36,7 @@ public static class DateRangeHelper
 
     public static DateTime[] GetDateRange(this DateRangeTypes type, int timezoneOffset = 0)
     {
-        DateTime now = DateTime.UtcNow.Date.AddMinutes(timezoneOffset);
+        DateTime now = DateTime.UtcNow.AddMinutes(-timezoneOffset).Date.AddMinutes(timezoneOffset);
         switch (type)
         {
             case DateRangeTypes.Today:

@@ -46,6 +46,7 @@ public class IpSearcher
     private static uint ToNumber(string ip)
     {
         var bytes = IPAddress.Parse(ip.Trim()).GetAddressBytes();
+        if (bytes.Length != 4) throw new FormatException("IPv4 only: " + ip);
         return (uint)(bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3]);
     }
 }

@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using net.xBei.Configurations;
 using net.xBei.Helper;
+using net.xBei.Models.json;
 using net.xBei.WebApi.Configurations;
 using net.xBei.WebApi.Repository;
 
@@ -44,6 +45,20 @@ public class ApiCallerTests(ExampleHost host)
         Assert.True(await factory.GetTokenService().CheckUserPermissionAsync(1001, "User", "Me", "A"));
         Assert.False(await factory.GetTokenService().CheckUserPermissionAsync(1002, "User", "Me", "A"));
         Assert.Throws<Exception>(() => factory.GetService("Nowhere"));
+    }
+
+    [Fact]
+    public async Task PostedBodyStaysOffTheConsole()
+    {
+        var console = Console.Out;
+        var captured = new StringWriter();
+        Console.SetOut(captured);
+        try
+        {
+            await Factory().GetService("Example").PostAsync<ResponseData>("User/CheckUserPermission", body: new { UserId = 1001, Controller = "User", Action = "Me", PermissionKey = "body-secret" });
+        }
+        finally { Console.SetOut(console); }
+        Assert.DoesNotContain("body-secret", captured.ToString());
     }
 
     [Fact]

@@ -27,8 +27,8 @@ public class CollectionTests
         Assert.Equal(["A", "b", "c"], words.SortBy(w => w, true));
         Assert.Equal([3, 2, 1], new[] { 2, 3, 1 }.SortBy(n => n, false));
         Assert.Equal([1.5m, 2m], new[] { 2m, 1.5m }.SortBy(n => n));
-        Assert.Equal([7, 5, 6], new[] { 5, 6, 7 }.OrderByDescending([7, 5, 6], n => n));
-        Assert.Equal([6, 5, 7], new[] { 5, 6, 7 }.OrderBy([7, 5, 6], n => n));
+        Assert.Equal([6, 5, 7], new[] { 5, 6, 7 }.OrderByDescending([7, 5, 6], n => n));
+        Assert.Equal([7, 5, 6], new[] { 5, 6, 7 }.OrderBy([7, 5, 6], n => n));
         Assert.Equal("b", new[] { ("a", 1m), ("b", 3m), ("c", 2m) }.Max(t => t.Item2, t => t.Item1));
         Assert.Null(Array.Empty<string>().Max(s => 0m, s => s));
         Assert.Equal([new Point(1, 1), new Point(2, 1)], new[] { new Point(1, 1), new Point(1, 2), new Point(2, 1) }.DistinctByComparer());

@@ -42,7 +42,8 @@ public class DateTests
         Assert.Equal([new DateTime(today.Year, today.Month, 1).AddMonths(-1), new DateTime(today.Year, today.Month, 1)], r[DateRangeTypes.LastMonth]);
         Assert.Equal([new DateTime(today.Year, 1, 1), new DateTime(today.Year + 1, 1, 1)], r[DateRangeTypes.InYear]);
         Assert.Equal([new DateTime(today.Year - 1, 1, 1), new DateTime(today.Year, 1, 1)], r[DateRangeTypes.LastYear]);
-        Assert.Equal(today.AddMinutes(-480), DateRangeTypes.Today.GetDateRange(-480)[0]);
+        foreach (var offset in new[] { -840, 720 }) // 至少其一的本地日期与UTC日期不同
+            Assert.Equal(DateTime.UtcNow.AddMinutes(-offset).Date.AddMinutes(offset), DateRangeTypes.Today.GetDateRange(offset)[0]);
         Assert.Throws<ArgumentOutOfRangeException>(() => ((DateRangeTypes)99).GetDateRange());
     }
 

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using net.xBei.Helper;
 
 namespace WebApi.Library.Tests;
@@ -11,6 +12,7 @@ public class EntityFrameworkHelperTests(Database db)
     [Fact]
     public async Task ContextFromSetupDatabaseReadsAndWrites()
     {
+        Assert.False(db.Context.GetService<IDbContextOptions>().FindExtension<CoreOptionsExtension>()!.IsSensitiveDataLoggingEnabled);
         db.Context.Items.AddRange(New(101), New(102), New(103), New(104));
         db.Context.SaveChanges();
         db.Context.ChangeTracker.Clear();

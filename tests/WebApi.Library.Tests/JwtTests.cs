@@ -35,7 +35,9 @@ public class JwtTests(ExampleHost host)
         var request = new HttpRequestMessage(HttpMethod.Get, "/robots.txt");
         request.Headers.Add("Cookie", "token=" + token);
         var response = await host.Client.SendAsync(request);
-        Assert.StartsWith("token=" + token, response.Headers.GetValues("Set-Cookie").Single());
+        var cookie = response.Headers.GetValues("Set-Cookie").Single();
+        Assert.StartsWith("token=" + token, cookie);
+        Assert.Contains("httponly", cookie);
 
         request = new HttpRequestMessage(HttpMethod.Get, "/api/v1/User/Me");
         request.Headers.Add("Cookie", "token=" + token);

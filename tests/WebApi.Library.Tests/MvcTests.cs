@@ -1,4 +1,13 @@
 using System.Net;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Abstractions;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using net.xBei.Filters;
+using net.xBei.WebApi.FrameworkExtensions;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -17,6 +26,32 @@ public class MvcTests(ExampleHost host)
         Assert.Equal(500, json["code"]!.GetValue<int>());
         Assert.Equal("出错了", json["message"]!.GetValue<string>());
         Assert.Contains("UserController.Fail", json["stackTrace"]!.GetValue<string>());
+    }
+
+    static ActionContext Action() => new(new DefaultHttpContext(), new RouteData(), new ActionDescriptor());
+
+    [Fact]
+    public void OutsideDevelopmentTheErrorHidesItsDetails()
+    {
+        var provider = new ServiceCollection().AddLogging().SetupMvc().BuildServiceProvider();
+        var filter = (IExceptionFilter)provider.GetRequiredService<IOptions<MvcOptions>>().Value.Filters.OfType<TypeFilterAttribute>()
+            .Single(f => f.ImplementationType.Name == "ExceptionFilterAttribute").CreateInstance(provider);
+        var context = new ExceptionContext(Action(), []) { Exception = new InvalidOperationException("内部细节") };
+        filter.OnException(context);
+        var json = System.Text.Json.JsonSerializer.SerializeToNode(((ObjectResult)context.Result!).Value)!;
+        Assert.Equal(("服务错误", null), (json["Message"]!.GetValue<string>(), json["StackTrace"]));
+    }
+
+    [Fact]
+    public async Task InvalidInputStopsBeforeTheActionRuns()
+    {
+        var action = Action();
+        action.ModelState.AddModelError("name", "必填");
+        var executing = new ActionExecutingContext(action, [], new Dictionary<string, object?>(), new object());
+        var ran = false;
+        await new ValidationFilter().OnActionExecutionAsync(executing, () => { ran = true; return Task.FromResult<ActionExecutedContext>(null!); });
+        Assert.False(ran);
+        Assert.NotNull(executing.Result);
     }
 
     [Fact]

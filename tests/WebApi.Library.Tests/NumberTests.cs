@@ -13,6 +13,7 @@ public class NumberTests
         Assert.Equal([9000000000L, 2, 2, -1], new object[] { "9000000000", 2.7d, 2u, new object() }.Select(o => o.GetLong(-1)));
         Assert.Equal([1.5m, 2.25m, 3m, -1m], new object[] { "1.5", 2.25d, 3L, DateTime.Now }.Select(o => o.GetDecimal(-1)));
         Assert.Equal(("3.14", "3"), (3.14159f.ToString(2), 3f.ToString(2)));
+        Assert.Equal((true, false, false, true), (5e9.IsInteger(), 5e9.IsNotInteger(), 2.5.IsInteger(), 2.5.IsNotInteger()));
         Assert.True(6.HasFlag(4));
         Assert.False(6.HasFlag(1));
     }
@@ -41,7 +42,7 @@ public class NumberTests
     [Fact]
     public void BooleansAndEnums()
     {
-        Assert.Equal([false, true, false, false, true, false, true, true], new object?[] { null, "True", "yes", 0, 2L, 0d, 0.1m, new object() }.Select(o => o!.GetBoolean()));
+        Assert.Equal([false, true, false, false, true, false, true, true, false, true], new object?[] { null, "True", "yes", 0, 2L, 0d, 0.1m, new object(), false, true }.Select(o => o!.GetBoolean()));
         Assert.Equal((true, false, true), ("Blue".IsEnum<Color>(), "Green".IsEnum<Color>(), 1.IsEnum<Color>()));
         Assert.Equal("Blue", Color.Blue.GetName());
         Assert.Equal((Color.Blue, Color.Red, Color.Blue, Color.Red), ("blue".GetEnum(Color.Red), "green".GetEnum(Color.Red), 2.GetEnum(Color.Red), ((int?)null).GetEnum(Color.Red)));

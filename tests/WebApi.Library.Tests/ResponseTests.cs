@@ -1,4 +1,8 @@
+using System.Security.Claims;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging.Abstractions;
+using net.xBei.WebApi.Controller;
 using net.xBei.Models.json;
 using net.xBei.Models.Request;
 using net.xBei.Models.Response;
@@ -9,6 +13,23 @@ namespace WebApi.Library.Tests;
 public class ResponseTests
 {
     class Api : ControllerBase;
+
+    class Controller() : BaseController(NullLogger<BaseController>.Instance)
+    {
+        public int Id => UserId;
+        public Task<bool> SystemAsync() => IsSystemUserAsync();
+    }
+
+    [Fact]
+    public async Task AnonymousCallerIsNeitherAUserNorTheSystem()
+    {
+        var context = new DefaultHttpContext();
+        var controller = new Controller { ControllerContext = new() { HttpContext = context } };
+        Assert.Equal(-1, controller.Id);
+        Assert.False(await controller.SystemAsync());
+        context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, "ThisIsSystemUser")], "Bearer"));
+        Assert.True(await controller.SystemAsync());
+    }
 
     [Fact]
     public void PipeCarriesSuccessOrTheError()

@@ -19,6 +19,10 @@ public class StartTests(ExampleHost host)
         var response = await host.Client.SendAsync(request);
         Assert.Equal("gzip", Assert.Single(response.Content.Headers.ContentEncoding));
         Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        request = new HttpRequestMessage(HttpMethod.Get, "/api/v1/User/Me");
+        request.Headers.Add("Origin", "http://localhost:1");
+        var refused = await host.Client.SendAsync(request);
+        Assert.Equal((HttpStatusCode.Unauthorized, "*"), (refused.StatusCode, refused.Headers.GetValues("Access-Control-Allow-Origin").Single()));
         using var reader = new StreamReader(new GZipStream(await response.Content.ReadAsStreamAsync(), CompressionMode.Decompress));
         Assert.Equal("""{"success":true,"data":"你好，xBei"}""", await reader.ReadToEndAsync());
     }

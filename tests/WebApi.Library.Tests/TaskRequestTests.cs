@@ -21,8 +21,8 @@ public class TaskRequestTests
 
     static TaskRequest Signed(string body, string secret = "secret")
     {
-        var request = new TaskRequest { TaskKey = "task", Noise = "noise", Time = 1700000000 };
-        request.Sign = $"task:1700000000:{secret}:{body}:{secret}:noise".MD5Encrypt();
+        var request = new TaskRequest { TaskKey = "task", Noise = "noise", Time = DatetimeHelper.GetUnixTimestampSeconds() };
+        request.Sign = $"task:{request.Time}:{secret}:{body}:{secret}:noise".MD5Encrypt();
         return request;
     }
 
@@ -40,10 +40,12 @@ public class TaskRequestTests
     {
         var missing = Signed("{}");
         missing.Noise = null;
+        var old = new TaskRequest { TaskKey = "task", Noise = "noise", Time = 1700000000, Sign = "task:1700000000:secret:{}:secret:noise".MD5Encrypt() };
         foreach (var (request, body, code, message) in new[] {
             (missing, "{}", 400, "参数错误"),
             (Signed(""), "", 400, "参数错误"),
             (Signed("{}", "other"), "{}", 401, "认证失败"),
+            (old, "{}", 401, "请求已过期"),
             (Signed("[1]"), "[1]", 400, "参数错误") })
         {
             var (httpCode, result) = await request.IsValidAndParse<Payload>(Body(body), "secret");

@@ -48,7 +48,7 @@ public class TextTests
         Assert.Equal(["512B", "1.5KB", "1MB", "1.33GB", "2048TB"], new[] { 512d, 1536, 1048576, 1.33 * 1073741824, 2251799813685248 }.Select(n => n.ToFileSize().ToString()));
         Assert.Equal("你好a", "%u4F60%u597Da".Unicode2String());
         Assert.Equal("138****5678", "13812345678".Mask(3, 4));
-        Assert.Equal((true, false), ("a_b-c@x.com.cn".VerifyEmail(), "a.b@x.cn".VerifyEmail()));
+        Assert.Equal((true, true, false), ("a_b-c@x.com.cn".VerifyEmail(), "a.b+c@x.cn".VerifyEmail(), "a b@x.cn".VerifyEmail()));
         Assert.Equal((true, false), ("13812345678".VerifyMobile(), "1381234567".VerifyMobile()));
         Assert.Equal((true, false), ("Pa$$w0rd".VerifyPassword(), "密码".VerifyPassword()));
     }

@@ -10,6 +10,7 @@ public class ValidationTests
     {
         Assert.True(ShippingHelper.IsValidPhone("US", "+1 555-123-4567 ext. 12", out _));
         Assert.False(ShippingHelper.IsValidPhone("US", "555-12a", out var msg));
+        Assert.False(ShippingHelper.IsValidPhone("US", "1", out _));
         Assert.Equal("号码错误，10位数字（可以分段）", msg);
         Assert.True(ShippingHelper.IsValidPhone("CN", "13812345678", out _));
         Assert.False(ShippingHelper.IsValidPhone("CN", "23812345678", out msg));
@@ -26,7 +27,7 @@ public class ValidationTests
     {
         foreach (var (country, zip) in new[] { ("US", "12345-1234"), ("JP", "123-4567"), ("CN", ""), ("CA", "V0T 1H0"), ("GB", "GIR 0AA"), ("GB", "ec1a 1hq"), ("FR", "987"), ("NL", "1234 AB"), ("SE", "x"), ("ZZ", "x") })
             Assert.True(ShippingHelper.IsValidZip(country, zip, out _), country + zip);
-        foreach (var (country, zip) in new[] { ("US", "1234"), ("JP", "1234567"), ("CN", "12345"), ("CA", "v0t 1h0"), ("FR", "1234"), ("LT", "04340") })
+        foreach (var (country, zip) in new[] { ("US", "1234"), ("JP", "1234567"), ("CN", "12345"), ("CA", "v0t 1h0"), ("GB", "1M34 4AB"), ("GB", "EC1A 1HQx"), ("FR", "1234"), ("LT", "04340") })
             Assert.False(ShippingHelper.IsValidZip(country, zip, out _), country + zip);
         ShippingHelper.IsValidZip("DE", "1234", out var msg);
         Assert.Equal("德国邮政编码由5位数字组成，例如：26133", msg);

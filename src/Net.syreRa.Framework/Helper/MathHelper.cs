@@ -94,9 +94,9 @@ namespace net.xBei.Helper
             => (num & flag) == flag;
 
         public static bool IsInteger(this double num)
-            => (double)(int)num == num;
+            => double.IsInteger(num);
 
         public static bool IsNotInteger(this double num)
-            => (double)(int)num != num;
+            => !double.IsInteger(num);
     }
 }

@@ -32,7 +32,7 @@ namespace net.xBei.Helper
         public static bool IsValidUsPhone(string phone, out string msg)
         {
             msg = "号码错误，10位数字（可以分段）";
-            return phone.IsMatch(@"^\d+$")
+            return phone.IsMatch(@"^\d{10}$")
                 || phone.IsMatch(@"^\d{10,11}( ext\. \d+){0,1}$")
                 || phone.IsMatch(@"^\+{0,1}1[ -]\d{10}( ext\. \d+){0,1}$")
                 || phone.IsMatch(@"^(\+1 ){0,1}\d{3}-\d{3}-\d{4}( ext\. \d+){0,1}$", true)
@@ -112,7 +112,7 @@ namespace net.xBei.Helper
                 "JP" => IsValidJpZip(zip, out msg),
                 "CN" => IsValidCnZip(zip, out msg),
                 "CA" => IsValidCaZip(zip, out msg),
-                "GB" => zip == "GIR 0AA" || IsValidZip(zip, new Regex(@"^([a-z]\d \d[a-z]{2})|([a-z]\d{2} \d[a-z]{2})|([a-z]{2}\d \d[a-z]{2})|([a-z]{2}\d{2} \d[a-z]{2})|([a-z]\d[a-z] \d[a-z]{2})|([a-z]{2}\d[a-z] \d[a-z]{2})$", RegexOptions.IgnoreCase | RegexOptions.Compiled), out msg, "英国邮政编码由6到8字母或者数字组成，例如：“M2 5BQ”、“M34 4AB”、“CR0 2YR”、“DN16 9AA”、“W1A 4ZZ”、“EC1A 1HQ”"),// 英国邮编貌似差不多了，有出现GIR 0AA，则允许出现这个
+                "GB" => zip == "GIR 0AA" || IsValidZip(zip, new Regex(@"^(([a-z]\d \d[a-z]{2})|([a-z]\d{2} \d[a-z]{2})|([a-z]{2}\d \d[a-z]{2})|([a-z]{2}\d{2} \d[a-z]{2})|([a-z]\d[a-z] \d[a-z]{2})|([a-z]{2}\d[a-z] \d[a-z]{2}))$", RegexOptions.IgnoreCase | RegexOptions.Compiled), out msg, "英国邮政编码由6到8字母或者数字组成，例如：“M2 5BQ”、“M34 4AB”、“CR0 2YR”、“DN16 9AA”、“W1A 4ZZ”、“EC1A 1HQ”"),// 英国邮编貌似差不多了，有出现GIR 0AA，则允许出现这个
                 "FR" => IsValidZip(zip, new Regex(@"^\d{3}(\d{2}){0,1}$", RegexOptions.Compiled), out msg, "法国邮政编码由3位或5位数字组成，例如：987、28039"), // 3或者5都可以，有部分国家是可变的
                 "ES" => IsValidZip(zip, new Regex(@"^\d{5}$", RegexOptions.Compiled), out msg, "西班牙邮政编码由5位数字组成，例如：28039"), // 5
                 "RU" => IsValidZip(zip, new Regex(@"^\d{6}$", RegexOptions.Compiled), out msg, "俄罗斯邮政编码由5位数字组成，例如：125075"), // 6

@@ -60,7 +60,7 @@ namespace net.xBei.Helper
         /// <returns></returns>
         public static bool VerifyEmail(this string email)
         {
-            const string VERIFY_EMAIL = @"^[a-zA-Z0-9_-]+@[a-zA-Z0-9_-]+(\.[a-zA-Z0-9_-]+)+$";
+            const string VERIFY_EMAIL = @"^[a-zA-Z0-9_.+-]+@[a-zA-Z0-9_-]+(\.[a-zA-Z0-9_-]+)+$";
             return Regex.IsMatch(email, VERIFY_EMAIL);
         }
 

@@ -10,8 +10,17 @@ namespace net.xBei.Filters
     /// <summary>
     /// 输入参数验证
     /// </summary>
-    public class ValidationFilter : IAsyncResultFilter
+    public class ValidationFilter : IAsyncResultFilter, IAsyncActionFilter
     {
+        /// <summary>
+        /// 参数无效时不执行action，错误信息在结果阶段输出
+        /// </summary>
+        public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
+        {
+            if (context.ModelState.IsValid) await next();
+            else context.Result = new BadRequestResult();
+        }
+
         public async Task OnResultExecutionAsync(ResultExecutingContext context, ResultExecutionDelegate next)
         {
             if (!context.ModelState.IsValid)

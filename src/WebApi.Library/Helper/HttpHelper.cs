@@ -104,8 +104,8 @@ namespace net.xBei.Helper
             var queryDict = new Dictionary<string, StringValues>();
             foreach (var param in keyValuePairs)
             {
-                var key = param[0];
-                var value = param.Length > 1 ? param[1] : string.Empty;
+                var key = Uri.UnescapeDataString(param[0]);
+                var value = param.Length > 1 ? Uri.UnescapeDataString(param[1]) : string.Empty;
 
                 if (!queryDict.ContainsKey(key))
                 {
@@ -157,8 +157,9 @@ namespace net.xBei.Helper
             if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out Uri uri))
                 return url;
 
-            string encodedPath = uri.LocalPath.Split('/').Select(pathPart => HttpUtility.UrlPathEncode(pathPart).Split('+').JoinBy("%2b")).JoinBy('/');
+            string encodedPath = (uri.IsAbsoluteUri ? uri.LocalPath : url).Split('/').Select(pathPart => HttpUtility.UrlPathEncode(pathPart).Split('+').JoinBy("%2b")).JoinBy('/');
 
+            if (!uri.IsAbsoluteUri) return encodedPath;
             UriBuilder builder = new(uri);
             builder.Port = uri.IsDefaultPort(out _) ? -1 : uri.Port;
             builder.Path = encodedPath;

@@ -26,7 +26,7 @@ public static class NetHelper
             {
                 address = forwardIps.Select(x =>
                 {
-                    return IPAddress.TryParse(x, out var addr) ? addr : null;
+                    return IPAddress.TryParse(x?.Split(',')[0].Trim(), out var addr) ? addr : null;
                 }).FirstOrDefault();//不为空取X-Forwarded-For标头值的第一个IP地址
             }
             if (address == null)
@@ -52,7 +52,7 @@ public static class NetHelper
 
         if (httpRequest.Headers.TryGetValue("X-Forwarded-For", out var forwardIps))
         {
-            str = forwardIps.FirstOrDefault(x => IPAddress.TryParse(x, out var _))?.Trim();
+            str = forwardIps.Select(x => x?.Split(',')[0].Trim()).FirstOrDefault(x => IPAddress.TryParse(x, out var _));
         }
         return IPAddress.TryParse(str, out address) ? address : httpRequest.HttpContext.Connection.RemoteIpAddress;
     }
@@ -108,7 +108,7 @@ public static class NetHelper
     public static long Ip2Long(string ipAddress)
     {
         return IsIpAddressV4(ipAddress) ?
-            ipAddress
+            IPAddress.Parse(ipAddress.Trim()).MapToIPv4().ToString()
             .Split('.')
             .Select((s, i) => long.Parse(s) << ((3 - i) * 8))
             .Sum()

@@ -27,7 +27,7 @@ namespace net.xBei.WebApi.Helper
 
         public static IFormFileCollection? GetFiles(this HttpRequest request)
         {
-            return request.ContentLength > 0 ? request.Form.Files : null;
+            return request.ContentLength > 0 && request.HasFormContentType ? request.Form.Files : null;
         }
 
         /// <summary>

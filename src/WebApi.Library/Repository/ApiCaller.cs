@@ -143,7 +143,7 @@ namespace net.xBei.WebApi.Repository
 
             this.FixToken(request, token);
 
-            Console.WriteLine($"POST({request.RequestUri}):{body?.ToJson(true)}"); //输出请求日志
+            this.logger?.LogDebug("POST({RequestUri})", request.RequestUri); //输出请求日志
 
             return await ExecuteAsync<T>(request);
         }

@@ -54,11 +54,11 @@ namespace net.xBei.WebApi.Repository
         {
             if (userId < 1) return false;
 
-            if (AdminList.ContainsKey(userId)) return AdminList[userId];
+            if (userId != this.UserId) return AdminList.TryGetValue(userId, out var isKnownAdmin) && isKnownAdmin;
 
             bool isAdmin = this.HttpContext?.User.IsInRole("Admin") ?? false;
 
-            AdminList.TryAdd(userId, isAdmin);
+            AdminList[userId] = isAdmin;
 
             return await Task.FromResult(isAdmin);
         }
@@ -75,7 +75,7 @@ namespace net.xBei.WebApi.Repository
         /// <returns></returns>
         public Task<bool> IsBackUserAsync(int userId)
         {
-            return Task.FromResult(userId >= 1 && this.HttpContext != null && (EnumHelper.GetEnum(this.HttpContext.User.GetIntValue("userType", 0), UserType.GUEST)).HasFlag(UserType.BACKEND));
+            return Task.FromResult(userId >= 1 && userId == this.UserId && this.HttpContext != null && (EnumHelper.GetEnum(this.HttpContext.User.GetIntValue("userType", 0), UserType.GUEST)).HasFlag(UserType.BACKEND));
         }
 
         /// <summary>

@@ -37,6 +37,10 @@ namespace net.xBei.Models.Request
             {
                 return (400, ResponseData<string>.Error("参数错误"));
             }
+            if (Math.Abs(DatetimeHelper.GetUnixTimestampSeconds() - this.Time) > 300) //只接受5分钟内的请求，防止重放
+            {
+                return (401, ResponseData<string>.Error("请求已过期"));
+            }
             var body = string.Empty;
             try
             {

@@ -91,12 +91,12 @@ public static class WebApplication
         if (startOptions.EnableResponseCompression) app.UseResponseCompression();
         //Session must initialize before using it!!!
         app.UseSession();
-        app.UseRouting().UseAuthentication().UseAuthorization().UseCustomSwaggerUI().UseCustomElmah()
+        app.UseRouting()
             .UseCors(builder => builder
                 .WithOrigins("*")
                 .AllowAnyHeader()
                 .AllowAnyMethod()
-            ).SetupRobots();
+            ).UseAuthentication().UseAuthorization().UseCustomSwaggerUI().UseCustomElmah().SetupRobots();
         app.MapControllers();
         if (HasHealthCheck) {
             app.MapHealthChecks("/healthz/alive", new HealthCheckOptions {
@@ -230,7 +230,7 @@ public static class WebApplication
                         mySqlOptionsAction.EnableStringComparisonTranslations();
                         mySqlOptionsAction.EnableIndexOptimizedBooleanColumns();
                     })
-                .EnableSensitiveDataLogging().EnableDetailedErrors()
+                .EnableSensitiveDataLogging(Environment?.IsDevelopment() == true).EnableDetailedErrors()
             , poolSize: 1024);
     }
 

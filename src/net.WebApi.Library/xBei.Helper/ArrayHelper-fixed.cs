@@ -782,7 +782,7 @@ namespace net.xBei.Helper
             {
                 var xOrderIndex = list.IndexOf(x);
                 var yOrderIndex = list.IndexOf(y);
-                return yOrderIndex.CompareTo(xOrderIndex);
+                return xOrderIndex.CompareTo(yOrderIndex);
             }
         }
 

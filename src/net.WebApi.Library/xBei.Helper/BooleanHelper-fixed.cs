@@ -16,6 +16,8 @@ public static class BooleanHelper
             return false;
         if (obj is string str)
             return bool.TryParse(str, out bool res) ? res : false;
+        if (obj is bool boolobj)
+            return boolobj;
         if (obj is uint uintobj)
             return uintobj != 0;
         if (obj is int intobj)

@@ -230,13 +230,13 @@ namespace net.xBei.Helper
             }
             if (isDir)
             {
-                while (Directory.Exists(path))
+                for (var tries = 1; Directory.Exists(path); tries++)
                 {
                     try
                     {
                         Directory.Delete(path, recursive: true);
                     }
-                    catch
+                    catch when (tries < 100) //一直删不掉时抛出异常
                     {
                         System.Threading.Thread.Sleep(10);
                     }
@@ -244,13 +244,13 @@ namespace net.xBei.Helper
             }
             else
             {
-                while (File.Exists(path))
+                for (var tries = 1; File.Exists(path); tries++)
                 {
                     try
                     {
                         File.Delete(path);
                     }
-                    catch
+                    catch when (tries < 100)
                     {
                         System.Threading.Thread.Sleep(10);
                     }

@@ -12,7 +12,7 @@ namespace net.xBei.Helper
         public static string GetRegionByIpAddress(this IPAddress iPAddress)
         {
             if (iPAddress is null) return string.Empty;
-            return GetRegionByIpAddressString(iPAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? iPAddress.MapToIPv4().ToString() : iPAddress.ToString());
+            return GetRegionByIpAddressString(iPAddress.IsIPv4MappedToIPv6 ? iPAddress.MapToIPv4().ToString() : iPAddress.ToString());
         }
         public static string GetRegionByIpAddress(string ipstring)
             => IPAddress.TryParse(ipstring, out var ipAddress)

@@ -42,7 +42,7 @@ namespace net.xBei.WebApi.Models.Response
         {
             return new FileContentResult(buffer, contentType)
             {
-                FileDownloadName = HttpUtility.UrlEncode(fileName),
+                FileDownloadName = fileName,
                 EnableRangeProcessing = true
             };
         }
@@ -51,7 +51,7 @@ namespace net.xBei.WebApi.Models.Response
         {
             return new FileStreamResult(stream, contentType)
             {
-                FileDownloadName = HttpUtility.UrlEncode(fileName),
+                FileDownloadName = fileName,
                 EnableRangeProcessing = true
             };
         }
@@ -66,21 +66,27 @@ namespace net.xBei.WebApi.Models.Response
         {
             context.HttpContext.Response.StatusCode = StatusCodes.Status200OK;
             context.HttpContext.Response.ContentType = ContentType;
-            context.HttpContext.Response.Headers.Add("Content-Disposition", $"attachment; filename=\"{HttpUtility.UrlEncode(FileName)}\"; filename*=UTF-8''{HttpUtility.UrlEncode(FileName, System.Text.Encoding.UTF8)}");
+            context.HttpContext.Response.Headers.Add("Content-Disposition", $"attachment; filename=\"{Uri.EscapeDataString(FileName)}\"; filename*=UTF-8''{Uri.EscapeDataString(FileName)}");
 
-            using (var str = System.IO.File.OpenRead(file))
+            try
             {
-                await str.CopyToAsync(context.HttpContext.Response.Body);
-            }
-            TaskRun(async (tmpFile) =>
-            {
-                //防止文件一直被占用
-                while (!net.xBei.Helper.IOHelper.DeleteFile(tmpFile))
+                using (var str = System.IO.File.OpenRead(file))
                 {
-                    //删除失败
-                    await Task.Delay(100);
+                    await str.CopyToAsync(context.HttpContext.Response.Body);
                 }
-            }, file);
+            }
+            finally
+            {
+                TaskRun(async (tmpFile) =>
+                {
+                    //防止文件一直被占用
+                    while (!net.xBei.Helper.IOHelper.DeleteFile(tmpFile))
+                    {
+                        //删除失败
+                        await Task.Delay(100);
+                    }
+                }, file);
+            }
         }
 
         static void TaskRun(Func<string, Task> action, string tmpFile)

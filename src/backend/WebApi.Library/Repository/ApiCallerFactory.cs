@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using net.xBei.Configurations;
@@ -24,7 +25,7 @@ public class ApiCallerFactory : IAutoRegisterSingleton
 
     public const string CurrentServiceName = "CURRENT";
 
-    private readonly Dictionary<string, ApiCaller> CallerList = [];
+    private readonly ConcurrentDictionary<string, ApiCaller> CallerList = new();
 
     public ApiCallerFactory(IHttpClientFactory clientFactory
         , IServer server

@@ -103,11 +103,11 @@ public static class SwaggerHelper
 
     internal static IApiVersionDescriptionProvider? GetApiVersionDescriptionProvider(this IApplicationBuilder app)
     {
-        return app.ApplicationServices.GetRequiredService<IApiVersionDescriptionProvider>();
+        return app.ApplicationServices.GetService<IApiVersionDescriptionProvider>();
     }
     internal static IApiVersionDescriptionProvider? GetApiVersionDescriptionProvider(this IServiceCollection services)
     {
         return services.BuildServiceProvider()
-            .GetRequiredService<IApiVersionDescriptionProvider>();
+            .GetService<IApiVersionDescriptionProvider>();
     }
 }
