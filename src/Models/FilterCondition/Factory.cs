@@ -106,8 +106,8 @@ namespace net.xBei.Models.FilterCondition
                 case "{}":
                     if (item.Result is string str)
                     {
-                        var oList__ = GetArray(str, parameters);
-                        return condition.FieldName + " IN (" + ArrayHelper.JoinBy(oList__.Select(p => "@" + p.ParameterName), ",") + ")";
+                        var arrayParameters = GetArray(str, parameters);
+                        return condition.FieldName + " IN (" + ArrayHelper.JoinBy(arrayParameters.Select(p => "@" + p.ParameterName), ",") + ")";
                     }
                     else
                     {
@@ -116,8 +116,8 @@ namespace net.xBei.Models.FilterCondition
                 case "!{}":
                     if (item.Result is string str1)
                     {
-                        var oList__ = GetArray((string)item.Result, parameters);
-                        return condition.FieldName + " NOT IN (" + ArrayHelper.JoinBy(oList__.Select(p => "@" + p.ParameterName), ",") + ")";
+                        var arrayParameters = GetArray(str1, parameters);
+                        return condition.FieldName + " NOT IN (" + ArrayHelper.JoinBy(arrayParameters.Select(p => "@" + p.ParameterName), ",") + ")";
                     }
                     else
                     {
@@ -139,7 +139,7 @@ namespace net.xBei.Models.FilterCondition
             var param_list = new List<MySqlParameter>();
             foreach (var item in oList)
             {
-                var paramter = new MySqlParameter()
+                var parameter = new MySqlParameter()
                 {
                     ParameterName = GetParameterName(parameters),
                     Value = item,
@@ -147,8 +147,8 @@ namespace net.xBei.Models.FilterCondition
                 };
 
 
-                param_list.Add(paramter);
-                parameters.Add(paramter);
+                param_list.Add(parameter);
+                parameters.Add(parameter);
             }
             return param_list;
         }
@@ -165,14 +165,14 @@ namespace net.xBei.Models.FilterCondition
             var pa_list = new List<MySqlParameter>();
             foreach (var it in list)
             {
-                var paramter = it is MySqlParameter it_param ? it_param : new MySqlParameter()
+                var parameter = it is MySqlParameter it_param ? it_param : new MySqlParameter()
                 {
                     ParameterName = GetParameterName(parameters),
                     Value = it,
                 };
 
-                pa_list.Add(paramter);
-                parameters.Add(paramter);
+                pa_list.Add(parameter);
+                parameters.Add(parameter);
             }
             return pa_list;
         }

@@ -66,15 +66,15 @@ namespace net.xBei.Models.Request
             return (200, ResponseData.Ok(body));
         }
 
-        internal static bool CheckSign(TaskRequest capTaskData, string body, string secret)
+        internal static bool CheckSign(TaskRequest taskRequest, string body, string secret)
         {
-            var source = $"{capTaskData.TaskKey}:{capTaskData.Time}:{secret}:{body}:{secret}:{capTaskData.Noise}";
+            var source = $"{taskRequest.TaskKey}:{taskRequest.Time}:{secret}:{body}:{secret}:{taskRequest.Noise}";
             var sign = Md5Helper.MD5Encrypt(source, 1);
-            if (capTaskData.Sign == null || sign == null)
+            if (taskRequest.Sign == null || sign == null)
             {
-                return capTaskData.Sign == sign;
+                return taskRequest.Sign == sign;
             }
-            return CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(capTaskData.Sign), Encoding.UTF8.GetBytes(sign));
+            return CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(taskRequest.Sign), Encoding.UTF8.GetBytes(sign));
         }
     }
 }

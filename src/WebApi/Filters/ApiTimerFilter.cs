@@ -15,7 +15,7 @@ namespace net.xBei.WebApi.Filters
             this.eventService = eventService;
         }
 
-        private readonly Stopwatch Timmer = new Stopwatch();
+        private readonly Stopwatch timer = new Stopwatch();
 
         public struct EventData
         {
@@ -30,7 +30,7 @@ namespace net.xBei.WebApi.Filters
         private DateTime begin;
         public void OnActionExecuted(ActionExecutedContext context)
         {
-            Timmer.Stop();
+            timer.Stop();
             var action = (ControllerActionDescriptor)context.ActionDescriptor;
             eventService.FireAsync(EventKey, new EventData
             {
@@ -40,7 +40,7 @@ namespace net.xBei.WebApi.Filters
                 DisplayName = action.DisplayName,
                 Route = action.AttributeRouteInfo?.Template ?? string.Empty,
                 Start = begin,
-                Elapsed = Timmer.Elapsed
+                Elapsed = timer.Elapsed
             });
         }
 
@@ -61,7 +61,7 @@ namespace net.xBei.WebApi.Filters
         public void OnActionExecuting(ActionExecutingContext context)
         {
             begin = DateTime.UtcNow;
-            Timmer.Start();
+            timer.Start();
         }
     }
 }

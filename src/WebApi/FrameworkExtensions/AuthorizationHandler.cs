@@ -15,7 +15,7 @@ namespace net.xBei.WebApi.FrameworkExtensions
     {
         private readonly IUserPermissionCheck? permissionCheck;
         private readonly ApiCallerFactory callerFactory;
-        private static readonly ConcurrentDictionary<string, UserPermissionItem> USER_PREMISSION_LIST = new ();
+        private static readonly ConcurrentDictionary<string, UserPermissionItem> USER_PERMISSION_LIST = new ();
         public const string ClaimUserType = "userType";
         public const string ClaimUserName = "userName";
 
@@ -28,7 +28,6 @@ namespace net.xBei.WebApi.FrameworkExtensions
         {
             if (context.Resource is DefaultHttpContext dContext)
             {
-                var url = dContext.Request.RouteValues.ToString();
                 if (!dContext.Request.RouteValues.TryGetValue("controller", out var controller))
                 {
                     context.Fail();
@@ -82,9 +81,9 @@ namespace net.xBei.WebApi.FrameworkExtensions
             Console.WriteLine($"User/CheckUserPermission {strUserId}: {controller}/{action} = {r?.Success ?? false}");
             if (r?.Success ?? false)
             {
-                return await Task.FromResult(true);
+                return true;
             }
-            return await Task.FromResult(false);
+            return false;
         }
         private struct UserPermissionItem
         {
@@ -92,14 +91,14 @@ namespace net.xBei.WebApi.FrameworkExtensions
             public bool Data { get; set; }
         }
 
-        static object checkPermissonObj = new object();
+        static object checkPermissionObj = new object();
         public static bool CheckUserPermission(Func<string, MySqlParameter[], int> GetCount,
             int userId, string? controller, string? action, string permissionKey = "A")
         {
             if (string.IsNullOrEmpty(controller) || string.IsNullOrEmpty(action))
                 return false;
             string pKey = Md5Helper.MD5Encrypt($"{controller}/{action}:{userId}:{permissionKey}");
-            if (USER_PREMISSION_LIST.TryGetValue(pKey, out var data) &&
+            if (USER_PERMISSION_LIST.TryGetValue(pKey, out var data) &&
                 data.ExpireTime > DateTime.UtcNow)
             {
                 return data.Data;
@@ -111,13 +110,13 @@ namespace net.xBei.WebApi.FrameworkExtensions
                 new MySqlParameter("@Action",action),
                 new MySqlParameter("@PermissionKey",permissionKey)
             };
-            lock (checkPermissonObj)
+            lock (checkPermissionObj)
             {
                 if (GetCount("""
                     SELECT COUNT(0) `COUNT` FROM sys_module WHERE CONTROLLER = @Controller AND ACTION = @Action 
                     """, ps) < 1)
                 {
-                    USER_PREMISSION_LIST[pKey] = new UserPermissionItem()
+                    USER_PERMISSION_LIST[pKey] = new UserPermissionItem()
                     {
                         Data = true,
                         ExpireTime = DateTime.UtcNow.AddMinutes(5)
@@ -140,7 +139,7 @@ namespace net.xBei.WebApi.FrameworkExtensions
                     ExpireTime = DateTime.UtcNow.AddDays(1)
                 };
             }
-            USER_PREMISSION_LIST[pKey] = data;
+            USER_PERMISSION_LIST[pKey] = data;
             return data.Data;
         }
         public class UserPermissionCheck : IUserPermissionCheck

@@ -9,7 +9,6 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using net.xBei.Helper;
 using net.xBei.WebApi.Helper;
-using NetCoreObject = ElmahCore;
 
 namespace net.xBei.WebApi.FrameworkExtensions;
 
