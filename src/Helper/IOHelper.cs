@@ -24,13 +24,13 @@ namespace net.xBei.Helper
         {
             var preambles = new byte[3];
             var read = stream.Read(preambles, 0, 3);
-            if (read == 3 && preambles[0] == (byte)0xEF && preambles[1] == (byte)0xBF && preambles[2] == (byte)0xBD)
+            if (read == 3 && preambles[0] == 0xEF && preambles[1] == 0xBF && preambles[2] == 0xBD)
             {
                 // Some sort of broken encoding.
                 return ReadStringAutoDecoding(stream);
             }
 
-            if (read == 3 && preambles[0] == (byte)0xEF && preambles[1] == (byte)0xBB && preambles[2] == (byte)0xBF)
+            if (read == 3 && preambles[0] == 0xEF && preambles[1] == 0xBB && preambles[2] == 0xBF)
             {
                 // UTF-8
                 using var mms = new MemoryStream();
@@ -67,13 +67,13 @@ namespace net.xBei.Helper
         {
             var readCount = buffer.Count();
             var preambles = buffer.Take(3).ToArray();
-            if (readCount >= 3 && preambles[0] == (byte)0xEF && preambles[1] == (byte)0xBF && preambles[2] == (byte)0xBD)
+            if (readCount >= 3 && preambles[0] == 0xEF && preambles[1] == 0xBF && preambles[2] == 0xBD)
             {
                 // Some sort of broken encoding.
                 return ReadStringAutoDecoding(buffer.Skip(3));
             }
 
-            if (readCount >= 3 && preambles[0] == (byte)0xEF && preambles[1] == (byte)0xBB && preambles[2] == (byte)0xBF)
+            if (readCount >= 3 && preambles[0] == 0xEF && preambles[1] == 0xBB && preambles[2] == 0xBF)
             {
                 // UTF-8
                 return Encoding.UTF8.GetString(buffer.Skip(3).ToArray());

@@ -118,7 +118,6 @@ namespace net.xBei.Helper
             var types = assemblies
                 .Select(assembly => assembly?.GetExportedTypes())
                 .SelectMany(t => t ?? Array.Empty<Type>());
-            var objTypes = types.ToArray();
             if (typesFilter is not null) {
                 types = types.Where(typesFilter);
             }

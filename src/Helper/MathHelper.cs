@@ -61,7 +61,7 @@ namespace net.xBei.Helper
                 case uint val: return val;
                 case int val: return val;
                 case ulong val: return (long)val;
-                case long val: return (long)val;
+                case long val: return val;
                 case float val: return (long)val;
                 case double val: return (long)val;
                 case decimal val: return (long)val;

@@ -20,10 +20,8 @@ namespace net.xBei.Helper
         {
             var left = s[..begin];
             var right = "".PadLeft(length, '*');
-            var str = s;
             var end = begin + length;
-            var len = str.Length;
-            return left + right + str.Substring(end, len - end);
+            return left + right + s.Substring(end, s.Length - end);
         }
 
         /// <summary>

@@ -23,11 +23,10 @@ namespace net.xBei.Helper
         /// <returns></returns>
         public static string Unicode2String(this string source)
         {
-            string result = UnicodeRegex().Replace(source, x =>
+            return UnicodeRegex().Replace(source, x =>
             {
                 return string.Empty + Convert.ToChar(Convert.ToUInt16(x.Result("$1"), 16));
             });
-            return result;
         }
 
         /// <summary>

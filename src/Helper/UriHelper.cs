@@ -59,9 +59,7 @@ namespace net.xBei.Helper
 
         public static QueryString AddQuery(this QueryString qs, string key, string value)
         {
-            qs = qs.Add(key, value);
-
-            return qs;
+            return qs.Add(key, value);
         }
 
 
@@ -145,8 +143,7 @@ namespace net.xBei.Helper
         public static QueryString AddQuery(this QueryString qs, IDictionary<string, string> dict)
         {
             var keyValues = dict.Select(i => new KeyValuePair<string, string>(i.Key, i.Value));
-            qs = qs.Add(QueryString.Create(keyValues));
-            return qs;
+            return qs.Add(QueryString.Create(keyValues));
         }
 
         /// <summary>
@@ -163,9 +160,7 @@ namespace net.xBei.Helper
             UriBuilder builder = new(uri);
             builder.Port = uri.IsDefaultPort(out _) ? -1 : uri.Port;
             builder.Path = encodedPath;
-            url = builder.ToString();
-
-            return url;
+            return builder.ToString();
         }
 
         /// <summary>

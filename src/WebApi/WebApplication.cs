@@ -61,7 +61,7 @@ public static class WebApplication
             .AddEnvironmentVariables()
             .Build() ?? builder.Configuration;
 
-        var services = Configure(builder.Services, Configuration, startOptions, setupService);
+        Configure(builder.Services, Configuration, startOptions, setupService);
 
         var app = builder.Build();
 

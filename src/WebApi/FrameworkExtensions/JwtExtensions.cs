@@ -181,8 +181,7 @@ namespace net.xBei.WebApi.FrameworkExtensions
         /// </summary>
         public static async Task<string> GetUserIdBySessionIdInRedisAsync(this RedisClient redisManager, string sessionId)
         {
-            string userId = await redisManager.HashGetAsync($"USER:LOGIN:SESSION:{sessionId}", "UserId", string.Empty);
-            return userId;
+            return await redisManager.HashGetAsync($"USER:LOGIN:SESSION:{sessionId}", "UserId", string.Empty);
         }
 
         /// <summary>

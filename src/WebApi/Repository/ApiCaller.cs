@@ -359,9 +359,7 @@ namespace net.xBei.WebApi.Repository
             {
                 var json = await r.Content.ReadAsStringAsync();
 
-                var t = json.TryDeserialize<T>(out var data);
-
-                if (t)
+                if (json.TryDeserialize<T>(out var data))
                 {
                     return data;
                 }
