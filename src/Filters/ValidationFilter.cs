@@ -35,7 +35,7 @@ namespace net.xBei.Filters
                 var errorResponse = new ResponseData<object>
                 {
                     Success = false,
-                    Code = 400,
+                    Code = StatusCodes.Status400BadRequest,
                     Message = "输入参数错误",
                     Data = errorMessage
                 };

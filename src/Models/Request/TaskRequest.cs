@@ -26,20 +26,20 @@ namespace net.xBei.Models.Request
             var body = result.Data;
             if (JsonHelper.TryDeserialize<T>(body, out T taskData))
             {
-                return (200, ResponseData<T>.Ok(taskData));
+                return (StatusCodes.Status200OK, ResponseData<T>.Ok(taskData));
             }
 
-            return (400, ResponseData<T>.Error("参数错误"));
+            return (StatusCodes.Status400BadRequest, ResponseData<T>.Error("参数错误"));
         }
         public async Task<(int, ResponseData<string>)> IsValidAsync(Microsoft.AspNetCore.Http.HttpRequest httpRequest, string secret)
         {
             if (string.IsNullOrWhiteSpace(this.Sign) || string.IsNullOrWhiteSpace(this.Noise) || this.Time == 0 || string.IsNullOrWhiteSpace(this.TaskKey))
             {
-                return (400, ResponseData<string>.Error("参数错误"));
+                return (StatusCodes.Status400BadRequest, ResponseData<string>.Error("参数错误"));
             }
             if (Math.Abs(DatetimeHelper.GetUnixTimestampSeconds() - this.Time) > 300) //只接受5分钟内的请求，防止重放
             {
-                return (401, ResponseData<string>.Error("请求已过期"));
+                return (StatusCodes.Status401Unauthorized, ResponseData<string>.Error("请求已过期"));
             }
             var body = string.Empty;
             try
@@ -52,18 +52,18 @@ namespace net.xBei.Models.Request
             }
             catch (Exception ex)
             {
-                return (500, ResponseData<string>.Error(ex.Message));
+                return (StatusCodes.Status500InternalServerError, ResponseData<string>.Error(ex.Message));
             }
             if (string.IsNullOrWhiteSpace(body))
             {
-                return (400, ResponseData<string>.Error("参数错误"));
+                return (StatusCodes.Status400BadRequest, ResponseData<string>.Error("参数错误"));
             }
 
             if (!CheckSign(this, body, secret))
             {
-                return (401, ResponseData<string>.Error("认证失败"));
+                return (StatusCodes.Status401Unauthorized, ResponseData<string>.Error("认证失败"));
             }
-            return (200, ResponseData.Ok(body));
+            return (StatusCodes.Status200OK, ResponseData.Ok(body));
         }
 
         internal static bool CheckSign(TaskRequest taskRequest, string body, string secret)

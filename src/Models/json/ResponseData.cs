@@ -25,7 +25,7 @@ namespace net.xBei.Models.json
             return new ResponseData<object>()
             {
                 Success = false,
-                Code = 400,
+                Code = StatusCodes.Status400BadRequest,
                 Message = "输入参数错误",
                 Data = new[] { new { paramName, rawValue, errorMessage } },
             };

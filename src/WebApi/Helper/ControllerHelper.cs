@@ -56,14 +56,14 @@ namespace net.xBei.WebApi.Helper
         public static IActionResult Success<T>(this ControllerBase controller, T result)
         {
             if (result == null)
-                return controller.StatusCode(500, new { success = false, message = "服务错误" });
+                return controller.StatusCode(StatusCodes.Status500InternalServerError, new { success = false, message = "服务错误" });
             return controller.Ok(new { success = true, data = result });
         }
 
         public static IActionResult GetActionResult<T>(this ControllerBase controller, ResponseData<T> response)
         {
             if (response == null)
-                return controller.Error("内部错误", 500);
+                return controller.Error("内部错误", StatusCodes.Status500InternalServerError);
 
             if (!response.Success)
                 return controller.Error(response.Message);
@@ -71,15 +71,15 @@ namespace net.xBei.WebApi.Helper
             return controller.Ok(response);
         }
 
-        public static IActionResult Error(this ControllerBase controller, string message, int code = 200)
+        public static IActionResult Error(this ControllerBase controller, string message, int code = StatusCodes.Status200OK)
         {
             return code switch
             {
-                200 => controller.Ok(new { success = false, message = message }),
-                400 => controller.StatusCode(400, new { success = false, message = message }),
-                401 => controller.StatusCode(401, new { success = false, message = message }),
-                403 => controller.StatusCode(403, new { success = false, message = message }),
-                _ => controller.StatusCode(500, new { success = false, message = $"错误的code={code}" }),
+                StatusCodes.Status200OK => controller.Ok(new { success = false, message = message }),
+                StatusCodes.Status400BadRequest => controller.StatusCode(StatusCodes.Status400BadRequest, new { success = false, message = message }),
+                StatusCodes.Status401Unauthorized => controller.StatusCode(StatusCodes.Status401Unauthorized, new { success = false, message = message }),
+                StatusCodes.Status403Forbidden => controller.StatusCode(StatusCodes.Status403Forbidden, new { success = false, message = message }),
+                _ => controller.StatusCode(StatusCodes.Status500InternalServerError, new { success = false, message = $"错误的code={code}" }),
             };
         }
     }

@@ -65,7 +65,7 @@ namespace net.xBei.WebApi.Repository
 
                 return new()
                 {
-                    Code = 401,
+                    Code = StatusCodes.Status401Unauthorized,
                     Success = false,
                     Message = "需要登录"
                 };
@@ -303,7 +303,7 @@ namespace net.xBei.WebApi.Repository
 
                 return new()
                 {
-                    Code = 401,
+                    Code = StatusCodes.Status401Unauthorized,
                     Success = false,
                     Message = "需要登录"
                 };
