@@ -88,6 +88,11 @@ public static class WebApplication
             Console.ResetColor();
         });
 
+        app.UseForwardedHeaders(new ForwardedHeadersOptions {
+            // 指定要转发的请求头
+            ForwardedHeaders =
+                ForwardedHeaders.XForwardedFor | ForwardedHeaders.XForwardedHost | ForwardedHeaders.XForwardedProto,
+        });
         if (startOptions.EnableResponseCompression) app.UseResponseCompression();
         //Session must initialize before using it!!!
         app.UseSession();
@@ -106,11 +111,6 @@ public static class WebApplication
                 Predicate = healthCheck => healthCheck.Tags.Contains("ready")
             });
         }
-        app.UseForwardedHeaders(new ForwardedHeadersOptions {
-            // 指定要转发的请求头
-            ForwardedHeaders =
-                ForwardedHeaders.XForwardedFor | ForwardedHeaders.XForwardedHost | ForwardedHeaders.XForwardedProto,
-        });
         //Setup some customization
         setupApp?.Invoke(app);
         Console.Write("[");

@@ -27,9 +27,9 @@ public class ApiCallerTests(ExampleHost host)
         public void Dispose() { }
     }
 
-    ApiCallerFactory Factory() => new(
+    ApiCallerFactory Factory(string? url = null) => new(
         new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>(),
-        new Server(host.Url),
+        new Server(url ?? host.Url),
         Options.Create(new ApiCallerSettings { Services = [new() { Name = "Example", Endpoint = new Uri(host.Url) }] }),
         Options.Create(new JwtSettings { TokenSecret = ExampleHost.TokenSecret }),
         NullLogger<ApiCallerFactory>.Instance);
@@ -45,6 +45,7 @@ public class ApiCallerTests(ExampleHost host)
         Assert.True(await factory.GetTokenService().CheckUserPermissionAsync(1001, "User", "Me", "A"));
         Assert.False(await factory.GetTokenService().CheckUserPermissionAsync(1002, "User", "Me", "A"));
         Assert.Throws<Exception>(() => factory.GetService("Nowhere"));
+        Assert.Throws<Exception>(() => Factory("https://127.0.0.1:5001").GetCurrentService());
     }
 
     [Fact]

@@ -39,6 +39,18 @@ public class JwtTests(ExampleHost host)
         Assert.StartsWith("token=" + token, cookie);
         Assert.Contains("httponly", cookie);
 
+        request = new HttpRequestMessage(HttpMethod.Get, "/robots.txt");
+        request.Headers.Add("Cookie", "token=" + token);
+        request.Headers.Add("X-Forwarded-Proto", "https");
+        request.Headers.Add("X-Forwarded-Host", "shop.example");
+        cookie = (await host.Client.SendAsync(request)).Headers.GetValues("Set-Cookie").Single();
+        Assert.Contains("domain=shop.example", cookie);
+        Assert.Contains("secure", cookie);
+
+        request = new HttpRequestMessage(HttpMethod.Get, "/robots.txt");
+        request.Headers.Add("Cookie", "token=" + ExampleHost.SignIn(1001, session: false));
+        Assert.False((await host.Client.SendAsync(request)).Headers.Contains("Set-Cookie"));
+
         request = new HttpRequestMessage(HttpMethod.Get, "/api/v1/User/Me");
         request.Headers.Add("Cookie", "token=" + token);
         Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client.SendAsync(request)).StatusCode);
@@ -55,7 +67,6 @@ public class JwtTests(ExampleHost host)
     public async Task TokenPastItsExpiryWithinTheSkewIsRefreshed()
     {
         var sid = Guid.NewGuid().ToString("N");
-        Services.Redis.HashSet($"USER:LOGIN:SESSION:{sid}", "UserId", "1001");
         var handler = new JwtSecurityTokenHandler();
         var token = handler.WriteToken(handler.CreateToken(new SecurityTokenDescriptor
         {
@@ -65,6 +76,11 @@ public class JwtTests(ExampleHost host)
             SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.ASCII.GetBytes(ExampleHost.TokenSecret)), SecurityAlgorithms.HmacSha256Signature),
         }));
 
+        var revoked = await host.GetAsync("/api/v1/User/Me", token);
+        Assert.Equal(HttpStatusCode.Unauthorized, revoked.StatusCode);
+        Assert.False(revoked.Headers.Contains("newToken"));
+
+        Services.Redis.HashSet($"USER:LOGIN:SESSION:{sid}", "UserId", "1001");
         var response = await host.GetAsync("/api/v1/User/Me", token);
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var newToken = response.Headers.GetValues("newToken").Single();

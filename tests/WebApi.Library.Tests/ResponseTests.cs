@@ -85,6 +85,8 @@ public class ResponseTests
         Assert.IsType<OkObjectResult>(api.Error("x"));
         Assert.Equal([400, 401, 403, 500], new[] { 400, 401, 403, 418 }.Select(code => ((ObjectResult)api.Error("x", code)).StatusCode!.Value));
         Assert.Equal(500, ((ObjectResult)api.Success<string>(null!)).StatusCode);
+        var internalError = ((ObjectResult)api.GetActionResult<int>(null!)).Value!;
+        Assert.Equal("内部错误", internalError.GetType().GetProperty("message")!.GetValue(internalError));
 
         var search = new SearchRequest { Page = 3, PageSize = 20 };
         Assert.Equal((40, 20), (search.Skip(), search.GetLimit()));

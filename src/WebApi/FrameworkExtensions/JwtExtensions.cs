@@ -101,9 +101,6 @@ namespace net.xBei.WebApi.FrameworkExtensions
                     // 此处验证Redis记录的Token匹配
                     OnTokenValidated = async context =>
                     {
-                        AddTokenToCookie(context.HttpContext, context.SecurityToken.UnsafeToString(),
-                            context.SecurityToken.ValidTo);
-
                         if (IsSystemUser(context.Principal?.Identity?.Name))
                         {
                             return; // 系统用户不需要验证Redis
@@ -113,7 +110,11 @@ namespace net.xBei.WebApi.FrameworkExtensions
                             context.Principal?.FindFirstValue(ClaimTypes.Sid)))
                         {
                             context.Fail("Unauthorized");
+                            return;
                         }
+
+                        AddTokenToCookie(context.HttpContext, context.SecurityToken.UnsafeToString(),
+                            context.SecurityToken.ValidTo);
 
                         if (autoRefresh)
                         {

@@ -79,6 +79,7 @@ namespace net.xBei.WebApi.Helper
                 StatusCodes.Status400BadRequest => controller.StatusCode(StatusCodes.Status400BadRequest, new { success = false, message = message }),
                 StatusCodes.Status401Unauthorized => controller.StatusCode(StatusCodes.Status401Unauthorized, new { success = false, message = message }),
                 StatusCodes.Status403Forbidden => controller.StatusCode(StatusCodes.Status403Forbidden, new { success = false, message = message }),
+                StatusCodes.Status500InternalServerError => controller.StatusCode(StatusCodes.Status500InternalServerError, new { success = false, message = message }),
                 _ => controller.StatusCode(StatusCodes.Status500InternalServerError, new { success = false, message = $"错误的code={code}" }),
             };
         }

@@ -75,7 +75,7 @@ namespace net.xBei.WebApi.Helper
 
         public static bool IsEquals(this HostString host, Uri uri)
         {
-            return host.Host.Equals(uri.Host, StringComparison.OrdinalIgnoreCase);
+            return uri.IsAbsoluteUri && host.Host.Equals(uri.Host, StringComparison.OrdinalIgnoreCase);
         }
 
         public static string GetQueryValue(this HttpRequest request, string name, string? dv = null)

@@ -95,7 +95,8 @@ public class ApiCallerFactory : IAutoRegisterSingleton
                 GetLocalService(server);
             }
 
-            return CallerList[CurrentServiceName.MD5Encrypt()];
+            return CallerList.TryGetValue(CurrentServiceName.MD5Encrypt(), out var current)
+                ? current : throw new Exception("未找到指定的服务：" + name);
         }
 
         var settings = apiCallerSettings.Services.FirstOrDefault(s => s.Name == name)
