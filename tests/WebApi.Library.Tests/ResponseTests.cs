@@ -91,6 +91,7 @@ public class ResponseTests
         var search = new SearchRequest { Page = 3, PageSize = 20 };
         Assert.Equal((40, 20), (search.Skip(), search.GetLimit()));
         Assert.Equal(0, new SearchRequest { Page = -1, PageSize = 0 }.Skip());
+        Assert.Equal(5, new SearchResponse<SearchRequest>(new SearchRequest { PageSize = 0 }, 5, []).PageCount);
         Assert.Equal(3, new SearchResponse<SearchRequest>(search, 41, []).PageCount);
         Assert.Equal(2, new SearchResponse("k", 1, 10, 20, [], null).PageCount);
     }

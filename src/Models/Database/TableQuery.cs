@@ -140,7 +140,7 @@ namespace net.xBei.Models.Database
 		/// <returns></returns>
 		public TableQuery Where(string conditions)
 		{
-            if (where.Contains(conditions)) return this;
+            if (where.Contains("(" + conditions + ")")) return this;
 			where.Add("(" + conditions + ")");
 			return this;
 		}
@@ -343,7 +343,7 @@ namespace net.xBei.Models.Database
         /// <returns></returns>
         public async Task<int> CountAsync(DatabaseFacade database , string field)
         {
-            return await database.SqlQueryRaw<int>(ToCountSql(field).Replace("`COUNT`" ,"Value") , Parameters).SingleAsync();
+            return (await database.SqlQueryRaw<int>(ToCountSql(field).Replace("`COUNT`" ,"Value") , Parameters).ToListAsync()).Sum();
         }
         /// <summary>
         ///
@@ -435,9 +435,9 @@ namespace net.xBei.Models.Database
             sql.AppendLine("SELECT DISTINCT ");
             sql.Append(GetIndent(indent + 1));
             if (format) {
-                sql.AppendLine(fields.Select(Models.FilterCondition.Factory.FixSelectField).JoinBy(", "));
-            } else {
                 sql.AppendLine(fields.Select(Models.FilterCondition.Factory.FixSelectField).JoinBy(",\r\n"));
+            } else {
+                sql.AppendLine(fields.Select(Models.FilterCondition.Factory.FixSelectField).JoinBy(", "));
             }
             sql.AppendLine($"FROM {Table} {this.alias}");
             if (JoinTables.Any()) {

@@ -10,7 +10,7 @@ namespace net.xBei.Models.Request
         public int? PageSize { get; set; } = 10;
 
         public int Skip() => (Math.Max(1, Page ?? 1) - 1) * Math.Max(1, PageSize ?? 10);
-        public int GetLimit() => PageSize ?? 10;
+        public int GetLimit() => Math.Max(1, PageSize ?? 10);
 
         public void FixParameter()
         {
