@@ -42,7 +42,7 @@ namespace net.xBei.Helper
             {
                 // UCS-2LE
                 using var xms = new MemoryStream();
-                xms.WriteByte(preambles[2]);
+                xms.Write(preambles, 2, read - 2);
                 stream.CopyTo(xms);
                 return new UnicodeEncoding(false, true).GetString(xms.ToArray());
             }
@@ -51,13 +51,13 @@ namespace net.xBei.Helper
             {
                 // UCS-2BE
                 using var xms = new MemoryStream();
-                xms.WriteByte(preambles[2]);
+                xms.Write(preambles, 2, read - 2);
                 stream.CopyTo(xms);
                 return new UnicodeEncoding(true, true).GetString(xms.ToArray());
             }
 
             using var ms = new MemoryStream();
-            ms.Write(preambles);
+            ms.Write(preambles, 0, read);
             stream.CopyTo(ms);
             var bytes = ms.ToArray();
             return bytes.TestEncoding(Encoding.UTF8).GetString(bytes);

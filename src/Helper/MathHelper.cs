@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace net.xBei.Helper
@@ -16,9 +17,10 @@ namespace net.xBei.Helper
         /// <returns></returns>
         public static string ToString(this float num, int radix)
         {
-            var ls = $"{num}".Split(".", StringSplitOptions.RemoveEmptyEntries);
+            var separator = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+            var ls = $"{num}".Split(separator, StringSplitOptions.RemoveEmptyEntries);
             if (ls.Length <= 1) return ls[0];
-            return ls[0] + "." + ls[1][..Math.Min(radix, ls[1].Length)];
+            return ls[0] + separator + ls[1][..Math.Min(radix, ls[1].Length)];
         }
 
         public static uint GetUInt(this string txt, uint dv = 0)
@@ -37,10 +39,10 @@ namespace net.xBei.Helper
             switch (obj)
             {
                 case string txt: return int.TryParse(txt, out var num) ? num : dv;
-                case uint val: return (int)val;
+                case uint val: return val <= int.MaxValue ? (int)val : dv;
                 case int val: return val;
-                case ulong val: return (int)val;
-                case long val: return (int)val;
+                case ulong val: return val <= int.MaxValue ? (int)val : dv;
+                case long val: return val is >= int.MinValue and <= int.MaxValue ? (int)val : dv;
                 case float val: return (int)val;
                 case double val: return (int)val;
                 case decimal val: return (int)val;
@@ -60,7 +62,7 @@ namespace net.xBei.Helper
                 case string txt: return long.TryParse(txt, out var num) ? num : dv;
                 case uint val: return val;
                 case int val: return val;
-                case ulong val: return (long)val;
+                case ulong val: return val <= long.MaxValue ? (long)val : dv;
                 case long val: return val;
                 case float val: return (long)val;
                 case double val: return (long)val;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using net.xBei.Helper;
 
 namespace WebApi.Library.Tests;
@@ -13,6 +14,12 @@ public class NumberTests
         Assert.Equal([9000000000L, 2, 2, -1], new object[] { "9000000000", 2.7d, 2u, new object() }.Select(o => o.GetLong(-1)));
         Assert.Equal([1.5m, 2.25m, 3m, -1m], new object[] { "1.5", 2.25d, 3L, DateTime.Now }.Select(o => o.GetDecimal(-1)));
         Assert.Equal(("3.14", "3"), (3.14159f.ToString(2), 3f.ToString(2)));
+        Assert.Equal([-1, -1, -1], new object[] { 3000000000u, 5000000000L, 5000000000ul }.Select(o => o.GetInt(-1)));
+        Assert.Equal(-1, ((object)ulong.MaxValue).GetLong(-1));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Equal("3,14", 3.14159f.ToString(2)); }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal((true, false, false, true), (5e9.IsInteger(), 5e9.IsNotInteger(), 2.5.IsInteger(), 2.5.IsNotInteger()));
         Assert.True(6.HasFlag(4));
         Assert.False(6.HasFlag(1));

@@ -20,6 +20,7 @@ public class TextTests
             Assert.Equal(Chinese, new MemoryStream(bytes).ReadStringAutoDecoding());
             Assert.Equal(Chinese, bytes.ReadStringAutoDecoding());
         }
+        Assert.Equal(("A", ""), (new MemoryStream([0x41]).ReadStringAutoDecoding(), new MemoryStream([0xFF, 0xFE]).ReadStringAutoDecoding()));
     }
 
     [Fact]
